@@ -236,6 +236,11 @@ public class Group : MonoBehaviour
 		    }
         }
         
+        else
+        {
+            timer = 0;
+        }
+        
 
         if (Input.GetKeyDown(KeyCode.LeftArrow))
         {
