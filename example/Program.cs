@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 /// <summary>
 /// The start: does the engine's part. It builds the scenes, plays each typed command as input to
@@ -86,7 +87,6 @@ public static class Scenes
         spawner.AddComponent<Spawner>().groups = shapes.Select(offsets => Shape(offsets, spawner, sprites)).ToArray();
 
         Score score = new GameObject("score keeper").AddComponent<Score>();
-        score.mainCam = new GameObject("camera").AddComponent<Camera>();
         score.scoreText = Ui<Text>("score", null);
         score.highScoreText = Ui<Text>("high score", null);
         score.gameOverButton = Ui<Button>("banner", null);
@@ -148,9 +148,8 @@ public static class Player
     /// </summary>
     public static bool Play(string line)
     {
-        string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        float seconds = 0f;
-        bool timed = float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds);
+        string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        bool timed = float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out float seconds);
         Dictionary<string, Vector2> directions = new Dictionary<string, Vector2>
         {
             ["left"] = -Vector2.right, ["right"] = Vector2.right, ["up"] = Vector2.up, ["down"] = -Vector2.up,
@@ -215,7 +214,7 @@ public static class Player
     /// </summary>
     public static void Click(string name)
     {
-        foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>().Where(b => b.name == name))
+        foreach (Button button in Object.FindObjectsOfType<Button>().Where(b => b.name == name))
         {
             button.onClick();
         }
@@ -240,7 +239,7 @@ public static class View
     public static string Show()
     {
         StringBuilder text = new StringBuilder(Application.loadedLevelName + "\n");
-        ILookup<(int, int), SpriteRenderer> cells = UnityEngine.Object.FindObjectsOfType<SpriteRenderer>()
+        ILookup<(int, int), SpriteRenderer> cells = Object.FindObjectsOfType<SpriteRenderer>()
             .Where(r => r.sprite != null)
             .OrderBy(r => r.sortingOrder)
             .ToLookup(r => ((int)Math.Round(r.transform.position.x), (int)Math.Round(r.transform.position.y)));
@@ -254,11 +253,11 @@ public static class View
             }
             text.Append('\n');
         }
-        foreach (Text label in UnityEngine.Object.FindObjectsOfType<Text>())
+        foreach (Text label in Object.FindObjectsOfType<Text>())
         {
             text.Append(label.name + ": " + label.text + "\n");
         }
-        IEnumerable<string> buttons = UnityEngine.Object.FindObjectsOfType<Button>().Select(b => b.name + " at y " + Math.Round(b.transform.position.y));
+        IEnumerable<string> buttons = Object.FindObjectsOfType<Button>().Select(b => b.name + " at y " + Math.Round(b.transform.position.y));
         return text.Append("buttons: " + string.Join(", ", buttons) + "\n\n").ToString();
     }
 

@@ -1,8 +1,5 @@
-// A stand-in for the Unity engine, which can't be had here: not Unity, not a renderer and no physics
-// beyond moving a body by its velocity. It holds only the members that the game's scripts (src/) and
-// the example host call: scene objects, a frame loop that calls Start and Update, Invoke, Destroy,
-// Instantiate, transforms with parents and a z rotation, input set by the host, and PlayerPrefs kept
-// in a file.
+// A stand-in for the Unity engine, which can't be had here: no renderer, no physics beyond moving a
+// body by its velocity, and only the members that src/ and the example host call.
 
 using System;
 using System.Collections;
@@ -11,6 +8,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
+#pragma warning disable CS0660, CS0661
+
 namespace UnityEngine
 {
     /// <summary>
@@ -18,14 +17,9 @@ namespace UnityEngine
     /// </summary>
     public class Object
     {
-        private string objectName;
         internal bool destroyed;
 
-        public virtual string name
-        {
-            get { return objectName; }
-            set { objectName = value; }
-        }
+        public virtual string name { get; set; }
 
         public static bool operator ==(Object a, Object b)
         {
@@ -34,51 +28,26 @@ namespace UnityEngine
             return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
         }
 
-        public static bool operator !=(Object a, Object b)
-        {
-            return !(a == b);
-        }
-
-        public override bool Equals(object other)
-        {
-            return this == other as Object;
-        }
-
-        public override int GetHashCode()
-        {
-            return base.GetHashCode();
-        }
+        public static bool operator !=(Object a, Object b) => !(a == b);
 
         /// <summary>
-        /// Destroys the object after t seconds, at the end of that frame; a GameObject goes with its
-        /// children.
+        /// Destroys the object at the end of the frame t seconds on; a GameObject goes with its children.
         /// </summary>
         public static void Destroy(Object obj, float t = 0f)
         {
-            Engine.Schedule(obj, t, -1f, () => Engine.DestroyNow(obj));
+            Engine.Schedule(obj, t, 0f, () => Engine.DestroyNow(obj));
         }
 
-        /// <summary>
-        /// Copies the original's object with its components and children into the scene.
-        /// </summary>
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component).gameObject;
             GameObject copy = source.Copy();
             Engine.roots.Add(copy.transform);
             copy.transform.localPosition = position;
-            // Quaternion.identity is the only rotation that callers pass.
-            copy.transform.angle = 0f;
             return original is GameObject ? copy as T : copy.components[source.components.IndexOf(original as Component)] as T;
         }
 
-        /// <summary>
-        /// The components of type T on the scene's active objects.
-        /// </summary>
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            return Engine.Scene().SelectMany(g => g.components).OfType<T>().ToArray();
-        }
+        public static T[] FindObjectsOfType<T>() where T : Object => Engine.Scene().SelectMany(g => g.components).OfType<T>().ToArray();
     }
 
     /// <summary>
@@ -105,20 +74,14 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        internal bool activeInHierarchy
-        {
-            get { return activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy); }
-        }
+        internal bool activeInHierarchy => activeSelf && (transform.parent is null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
             activeSelf = value;
         }
 
-        public T GetComponent<T>() where T : Component
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
+        public T GetComponent<T>() where T : Component => components.OfType<T>().FirstOrDefault();
 
         public T AddComponent<T>() where T : Component, new()
         {
@@ -131,17 +94,12 @@ namespace UnityEngine
         internal GameObject Copy()
         {
             GameObject copy = new GameObject(name, false);
-            copy.activeSelf = activeSelf;
             copy.transform.localPosition = transform.localPosition;
             copy.transform.angle = transform.angle;
             foreach (Component component in components.Skip(1))
             {
                 Component clone = component.Clone();
                 clone.gameObject = copy;
-                if (clone is MonoBehaviour behaviour)
-                {
-                    behaviour.started = false;
-                }
                 copy.components.Add(clone);
             }
             foreach (Transform child in transform)
@@ -159,10 +117,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
-        public Transform transform
-        {
-            get { return gameObject.transform; }
-        }
+        public Transform transform => gameObject.transform;
 
         public override string name
         {
@@ -170,10 +125,7 @@ namespace UnityEngine
             set { gameObject.name = value; }
         }
 
-        public T GetComponent<T>() where T : Component
-        {
-            return gameObject.GetComponent<T>();
-        }
+        public T GetComponent<T>() where T : Component => gameObject.GetComponent<T>();
 
         /// <summary>
         /// This object's components first, then its children's, depth first.
@@ -188,10 +140,7 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        internal Component Clone()
-        {
-            return (Component)MemberwiseClone();
-        }
+        internal Component Clone() => (Component)MemberwiseClone();
     }
 
     /// <summary>
@@ -226,18 +175,12 @@ namespace UnityEngine
             angle += zAngle;
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return children.ToList().GetEnumerator();
-        }
+        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
-        private float WorldAngle()
-        {
-            return parentTransform is null ? angle : parentTransform.WorldAngle() + angle;
-        }
+        private float WorldAngle() => parentTransform is null ? angle : parentTransform.WorldAngle() + angle;
 
         /// <summary>
-        /// Turns v by degrees about z; sine and cosine are rounded so quarter turns stay whole.
+        /// Turns v by degrees about z; sine and cosine are rounded so that quarter turns stay whole.
         /// </summary>
         private static Vector3 Turn(Vector3 v, float degrees)
         {
@@ -257,7 +200,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time)
         {
-            InvokeRepeating(methodName, time, -1f);
+            InvokeRepeating(methodName, time, 0f);
         }
 
         public void InvokeRepeating(string methodName, float time, float repeatRate)
@@ -268,8 +211,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// The host's side of the stand-in: the scenes it builds, the scene's root objects, prefabs kept out
-    /// of the scene, timers and the frame loop.
+    /// The host's side: the scenes it builds, the scene's root objects, prefabs kept out of the scene,
+    /// timers and the frame loop.
     /// </summary>
     public static class Engine
     {
@@ -291,14 +234,11 @@ namespace UnityEngine
         /// <summary>
         /// An object that stays out of the scene until it is instantiated.
         /// </summary>
-        public static GameObject Prefab(string name)
-        {
-            return new GameObject(name, false);
-        }
+        public static GameObject Prefab(string name) => new GameObject(name, false);
 
         /// <summary>
-        /// One frame: Start for behaviours new to the scene, Update for all, due timers, bodies moved
-        /// by their velocity, then a requested scene load.
+        /// One frame: Start for behaviours new to the scene, Update for all, due timers, bodies moved by
+        /// their velocity, then a requested scene load.
         /// </summary>
         public static void Frame(float deltaTime)
         {
@@ -316,14 +256,12 @@ namespace UnityEngine
             }
             foreach (Timer timer in timers.Where(t => t.due <= time + 1e-6).ToList())
             {
-                if (timer.owner == null)
+                if (timer.owner != null)
                 {
-                    timers.Remove(timer);
-                    continue;
+                    timer.action();
                 }
-                timer.action();
                 timer.due += timer.rate;
-                if (timer.rate <= 0f)
+                if (timer.owner == null || timer.rate <= 0f)
                 {
                     timers.Remove(timer);
                 }
@@ -334,20 +272,14 @@ namespace UnityEngine
             }
             if (levelToLoad >= 0)
             {
-                foreach (Transform root in roots.ToList())
-                {
-                    DestroyNow(root.gameObject);
-                }
+                roots.ToList().ForEach(root => DestroyNow(root.gameObject));
                 loadedLevel = levelToLoad;
                 levelToLoad = -1;
                 sceneBuilders[loadedLevel]();
             }
         }
 
-        internal static IEnumerable<GameObject> Scene()
-        {
-            return roots.ToList().SelectMany(Active);
-        }
+        internal static IEnumerable<GameObject> Scene() => roots.ToList().SelectMany(Active);
 
         internal static void Schedule(Object owner, float delay, float rate, Action action)
         {
@@ -356,12 +288,12 @@ namespace UnityEngine
 
         internal static void DestroyNow(Object obj)
         {
-            if (obj is GameObject gameObject && gameObject != null)
+            if (obj is GameObject gameObject)
             {
                 (gameObject.transform.parent is null ? roots : gameObject.transform.parent.children).Remove(gameObject.transform);
                 MarkDestroyed(gameObject);
             }
-            else if (obj is Component component && component != null)
+            else if (obj is Component component)
             {
                 component.destroyed = true;
                 component.gameObject.components.Remove(component);
@@ -375,10 +307,7 @@ namespace UnityEngine
             gameObject.transform.children.ForEach(c => MarkDestroyed(c.gameObject));
         }
 
-        private static IEnumerable<GameObject> Active(Transform transform)
-        {
-            return transform.gameObject.activeSelf ? transform.children.ToList().SelectMany(Active).Prepend(transform.gameObject) : Enumerable.Empty<GameObject>();
-        }
+        private static IEnumerable<GameObject> Active(Transform transform) => transform.gameObject.activeSelf ? transform.children.ToList().SelectMany(Active).Prepend(transform.gameObject) : Enumerable.Empty<GameObject>();
 
         private static void Call(MonoBehaviour behaviour, string methodName)
         {
@@ -389,7 +318,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A pending Invoke or Destroy; it lapses when its owner is destroyed.
+        /// A pending Invoke or Destroy; it lapses with its owner.
         /// </summary>
         private class Timer
         {
@@ -405,15 +334,9 @@ namespace UnityEngine
     /// </summary>
     public static class Application
     {
-        public static int loadedLevel
-        {
-            get { return Engine.loadedLevel; }
-        }
+        public static int loadedLevel => Engine.loadedLevel;
 
-        public static string loadedLevelName
-        {
-            get { return Engine.sceneNames[Engine.loadedLevel]; }
-        }
+        public static string loadedLevelName => Engine.sceneNames[Engine.loadedLevel];
 
         public static void LoadLevel(int index)
         {
@@ -435,30 +358,15 @@ namespace UnityEngine
         public static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
         public static readonly List<Touch> touches = new List<Touch>();
 
-        public static bool anyKeyDown
-        {
-            get { return keysDown.Count > 0; }
-        }
+        public static bool anyKeyDown => keysDown.Count > 0;
 
-        public static int touchCount
-        {
-            get { return touches.Count; }
-        }
+        public static int touchCount => touches.Count;
 
-        public static bool GetKey(KeyCode key)
-        {
-            return keysHeld.Contains(key);
-        }
+        public static bool GetKey(KeyCode key) => keysHeld.Contains(key);
 
-        public static bool GetKeyDown(KeyCode key)
-        {
-            return keysDown.Contains(key);
-        }
+        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
 
-        public static Touch GetTouch(int index)
-        {
-            return touches[index];
-        }
+        public static Touch GetTouch(int index) => touches[index];
     }
 
     public enum KeyCode
@@ -472,9 +380,6 @@ namespace UnityEngine
         Began, Moved
     }
 
-    /// <summary>
-    /// One finger on the screen, in pixels.
-    /// </summary>
     public struct Touch
     {
         public TouchPhase phase;
@@ -482,17 +387,14 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Integers kept in a small file beside the program, so they outlive it; 0 when unset.
+    /// Whole numbers kept in a small file beside the program, so they outlive it; 0 when unset.
     /// </summary>
     public static class PlayerPrefs
     {
         private static readonly string path = Path.Combine(AppContext.BaseDirectory, "PlayerPrefs.txt");
         private static Dictionary<string, int> values;
 
-        public static int GetInt(string key)
-        {
-            return Values().TryGetValue(key, out int value) ? value : 0;
-        }
+        public static int GetInt(string key) => Values().TryGetValue(key, out int value) ? value : 0;
 
         public static void SetInt(string key, int value)
         {
@@ -510,36 +412,35 @@ namespace UnityEngine
         }
     }
 
+    /// <summary>
+    /// The frame's step in seconds, set by the frame loop.
+    /// </summary>
     public static class Time
     {
         public static float deltaTime;
     }
 
+    /// <summary>
+    /// Random whole numbers from min up to, but not including, max.
+    /// </summary>
     public static class Random
     {
         private static readonly System.Random generator = new System.Random();
 
-        /// <summary>
-        /// A whole number from min up to, but not including, max.
-        /// </summary>
-        public static int Range(int min, int max)
-        {
-            return generator.Next(min, max);
-        }
+        public static int Range(int min, int max) => generator.Next(min, max);
     }
 
+    /// <summary>
+    /// Rounding to the nearest whole number.
+    /// </summary>
     public static class Mathf
     {
-        public static float Round(float f)
-        {
-            return (float)Math.Round(f);
-        }
+        public static float Round(float f) => (float)Math.Round(f);
     }
 
     public struct Vector2
     {
-        public float x;
-        public float y;
+        public float x, y;
 
         public Vector2(float x, float y)
         {
@@ -547,37 +448,23 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 right
-        {
-            get { return new Vector2(1f, 0f); }
-        }
+        public static Vector2 right => new Vector2(1f, 0f);
 
-        public static Vector2 up
-        {
-            get { return new Vector2(0f, 1f); }
-        }
+        public static Vector2 up => new Vector2(0f, 1f);
 
-        public static Vector2 operator -(Vector2 v)
-        {
-            return new Vector2(-v.x, -v.y);
-        }
+        public static Vector2 operator -(Vector2 v) => new Vector2(-v.x, -v.y);
 
-        public static Vector2 operator *(Vector2 v, float f)
-        {
-            return new Vector2(v.x * f, v.y * f);
-        }
+        public static Vector2 operator *(Vector2 v, float f) => new Vector2(v.x * f, v.y * f);
 
-        public static implicit operator Vector2(Vector3 v)
-        {
-            return new Vector2(v.x, v.y);
-        }
+        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     }
 
+    /// <summary>
+    /// A 3D point; == holds within 1e-5 on each axis, so sums of floats still meet whole cells.
+    /// </summary>
     public struct Vector3
     {
-        public float x;
-        public float y;
-        public float z;
+        public float x, y, z;
 
         public Vector3(float x, float y, float z)
         {
@@ -586,57 +473,22 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 operator +(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-        }
+        public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
-        public static Vector3 operator -(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        }
+        public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 
-        /// <summary>
-        /// Equal when each coordinate is within 1e-5, so sums of floats still match whole cells.
-        /// </summary>
-        public static bool operator ==(Vector3 a, Vector3 b)
-        {
-            return Math.Abs(a.x - b.x) < 1e-5f && Math.Abs(a.y - b.y) < 1e-5f && Math.Abs(a.z - b.z) < 1e-5f;
-        }
+        public static bool operator ==(Vector3 a, Vector3 b) => Math.Abs(a.x - b.x) < 1e-5f && Math.Abs(a.y - b.y) < 1e-5f && Math.Abs(a.z - b.z) < 1e-5f;
 
-        public static bool operator !=(Vector3 a, Vector3 b)
-        {
-            return !(a == b);
-        }
+        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
 
-        public override bool Equals(object other)
-        {
-            return other is Vector3 v && this == v;
-        }
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
 
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z);
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            t = Math.Clamp(t, 0f, 1f);
-            return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        }
-
-        public static implicit operator Vector3(Vector2 v)
-        {
-            return new Vector3(v.x, v.y, 0f);
-        }
+        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
     }
 
     public struct Vector4
     {
-        public float x;
-        public float y;
-        public float z;
-        public float w;
+        public float x, y, z, w;
 
         public Vector4(float x, float y, float z, float w)
         {
@@ -649,10 +501,7 @@ namespace UnityEngine
 
     public struct Quaternion
     {
-        public static Quaternion identity
-        {
-            get { return new Quaternion(); }
-        }
+        public static Quaternion identity => new Quaternion();
     }
 
     public struct Color
@@ -662,10 +511,7 @@ namespace UnityEngine
         public static readonly Color yellow = new Color(1f, 1f, 0f, 1f);
         public static readonly Color green = new Color(0f, 1f, 0f, 1f);
         public static readonly Color cyan = new Color(0f, 1f, 1f, 1f);
-        public float r;
-        public float g;
-        public float b;
-        public float a;
+        public float r, g, b, a;
 
         public Color(float r, float g, float b, float a)
         {
@@ -675,10 +521,7 @@ namespace UnityEngine
             this.a = a;
         }
 
-        public static implicit operator Color(Vector4 v)
-        {
-            return new Color(v.x, v.y, v.z, v.w);
-        }
+        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
     }
 
     /// <summary>
@@ -688,6 +531,9 @@ namespace UnityEngine
     {
     }
 
+    /// <summary>
+    /// Draws a sprite at its object's position; a lower sorting order is drawn behind.
+    /// </summary>
     public class SpriteRenderer : Component
     {
         public Sprite sprite;
@@ -703,10 +549,16 @@ namespace UnityEngine
         public Vector2 velocity;
     }
 
+    /// <summary>
+    /// The view onto the scene; it holds nothing here.
+    /// </summary>
     public class Camera : Component
     {
     }
 
+    /// <summary>
+    /// Marks a field that the editor does not show; it has no effect here.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class HideInInspector : Attribute
     {
@@ -715,13 +567,16 @@ namespace UnityEngine
 
 namespace UnityEngine.UI
 {
+    /// <summary>
+    /// A label on the screen.
+    /// </summary>
     public class Text : Component
     {
         public string text;
     }
 
     /// <summary>
-    /// A button that the host clicks; a hidden button is not in the scene's active objects.
+    /// A button that the host clicks; a hidden one is not among the scene's active objects.
     /// </summary>
     public class Button : Component
     {
