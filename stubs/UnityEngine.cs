@@ -218,8 +218,7 @@ namespace UnityEngine
     {
         internal const BindingFlags anyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
         internal static readonly List<Transform> roots = new List<Transform>();
-        internal static readonly List<string> sceneNames = new List<string>();
-        private static readonly List<Action> sceneBuilders = new List<Action>();
+        internal static readonly List<(string name, Action build)> scenes = new List<(string name, Action build)>();
         private static readonly List<Timer> timers = new List<Timer>();
         private static double time;
         internal static int loadedLevel;
@@ -227,8 +226,7 @@ namespace UnityEngine
 
         public static void AddScene(string name, Action build)
         {
-            sceneNames.Add(name);
-            sceneBuilders.Add(build);
+            scenes.Add((name, build));
         }
 
         /// <summary>
@@ -275,7 +273,7 @@ namespace UnityEngine
                 roots.ToList().ForEach(root => DestroyNow(root.gameObject));
                 loadedLevel = levelToLoad;
                 levelToLoad = -1;
-                sceneBuilders[loadedLevel]();
+                scenes[loadedLevel].build();
             }
         }
 
@@ -336,7 +334,7 @@ namespace UnityEngine
     {
         public static int loadedLevel => Engine.loadedLevel;
 
-        public static string loadedLevelName => Engine.sceneNames[Engine.loadedLevel];
+        public static string loadedLevelName => Engine.scenes[Engine.loadedLevel].name;
 
         public static void LoadLevel(int index)
         {
@@ -345,7 +343,7 @@ namespace UnityEngine
 
         public static void LoadLevel(string name)
         {
-            LoadLevel(Engine.sceneNames.IndexOf(name));
+            LoadLevel(Engine.scenes.FindIndex(scene => scene.name == name));
         }
     }
 
