@@ -69,8 +69,8 @@ public class Grid : MonoBehaviour
                         }
 
                     }
-                    gameOverBool2 = true;
                 }
+                gameOverBool2 = true;
 
             }
         }

@@ -160,11 +160,22 @@ public class GameTests
     }
 
     [Theory]
-    [InlineData(0)]
-    [InlineData(100000)]
-    public void WhenNoShapeFitsTheGameEndsAndOnlyAScoreAboveTheHighScoreIsSaved(int highScore)
+    [InlineData(0, false)]
+    [InlineData(100000, false)]
+    [InlineData(100000, true)]
+    public void WhenNoShapeFitsTheGameEndsAndOnlyAScoreAboveTheHighScoreIsSaved(int highScore, bool noCellLeft)
     {
         PlayerPrefs.SetInt("highScore", highScore);
+        // Every cell but the shape's is taken, so once it is placed no cell is left empty.
+        (int x, int y)[] cells = Cells(Shape().transform);
+        for (int i = 0; i < Grid.w && noCellLeft; i += 1)
+        {
+            for (int j = 0; j < Grid.h; j += 1)
+            {
+                Grid.grid[i, j] = cells.Contains((i, j)) ? null : new GameObject("tile").transform;
+            }
+        }
+        Press(KeyCode.Return, noCellLeft ? 1 : 0);
         FillBoard();
         Assert.Equal(new[] { "banner", "end" }, Object.FindObjectsOfType<Button>().Select(b => b.name));
         bool beaten = Score.score > highScore;
