@@ -48,6 +48,10 @@ public class Grid : MonoBehaviour
     /// </summary>
     public static void GameOver(Vector2 pos1, Vector2 pos2, Vector2 pos3, Vector2 pos4)
     {
+        pos1 = RoundVec2(pos1);
+        pos2 = RoundVec2(pos2);
+        pos3 = RoundVec2(pos3);
+        pos4 = RoundVec2(pos4);
         bool gameOverBool = false;
         bool gameOverBool2 = false;
         

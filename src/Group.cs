@@ -115,7 +115,6 @@ public class Group : MonoBehaviour
         {
             Vector2 v = Grid.RoundVec2(child.position);
             Grid.grid[(int)v.x, (int)v.y] = child;
-            Grid.grid[(int)child.position.x, (int)child.position.y] = child;
         }
     }
     
@@ -127,10 +126,11 @@ public class Group : MonoBehaviour
     {
         foreach (Transform i in transform)
         {
-            Grid.EndRound((int)i.position.x + 1, (int)i.position.y, i);
-            Grid.EndRound((int)i.position.x - 1, (int)i.position.y, i);
-            Grid.EndRound((int)i.position.x, (int)i.position.y + 1, i);
-            Grid.EndRound((int)i.position.x, (int)i.position.y - 1, i);
+            Vector2 v = Grid.RoundVec2(i.position);
+            Grid.EndRound((int)v.x + 1, (int)v.y, i);
+            Grid.EndRound((int)v.x - 1, (int)v.y, i);
+            Grid.EndRound((int)v.x, (int)v.y + 1, i);
+            Grid.EndRound((int)v.x, (int)v.y - 1, i);
         }
     }
 
