@@ -12,7 +12,7 @@ public class Group : MonoBehaviour
     /// <summary>
     /// Cycles 0, 1, 2 across spawns so shapes alternate job, house, park.
     /// </summary>
-    public static int myInt = 0;
+    public static int kindIndex = 0;
     private float timer;
     private SpriteRenderer[] childRenderers;
     private Vector2 firstTouch = new Vector2(0f,0f);
@@ -26,9 +26,9 @@ public class Group : MonoBehaviour
         // Reset per spawn, so the game-over count only covers the four rotations of this shape.
         gameOverCount = 0;
         
-        if (myInt > 2)
+        if (kindIndex > 2)
         {
-            myInt = 0;
+            kindIndex = 0;
         }
         
         spawner = spawnObject.GetComponent<Spawner>();
@@ -43,7 +43,7 @@ public class Group : MonoBehaviour
         {
             SpriteRenderer sprRender = i.GetComponent<SpriteRenderer>();
             
-            if (myInt == 0)
+            if (kindIndex == 0)
             {
                 i.name = "job";
                 // Sprite index ranges per kind: job 1..2, house 3..5, park 6..9; sprites needs at
@@ -52,14 +52,14 @@ public class Group : MonoBehaviour
                 sprRender.sprite = sprites[randomInt];
             }
             
-            else if (myInt == 1)
+            else if (kindIndex == 1)
             {
                 i.name = "house";
                 int randomInt = Random.Range(3, 6);
                 sprRender.sprite = sprites[randomInt];
             }
             
-            else if (myInt == 2)
+            else if (kindIndex == 2)
             {
                 i.name = "park";
                 int randomInt = Random.Range(6, 10);
@@ -67,7 +67,7 @@ public class Group : MonoBehaviour
             }
             
         }
-        myInt += 1;
+        kindIndex += 1;
         
         // Index 0 is this object's own Transform, so 1..4 are the four tiles; the shape must have
         // exactly four children.
