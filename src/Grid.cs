@@ -52,8 +52,8 @@ public class Grid : MonoBehaviour
         pos2 = RoundVec2(pos2);
         pos3 = RoundVec2(pos3);
         pos4 = RoundVec2(pos4);
-        bool gameOverBool = false;
-        bool gameOverBool2 = false;
+        bool fits = false;
+        bool cellTried = false;
         
         for (int i = 0; i < grid.GetLength(0); i += 1)
         {
@@ -61,27 +61,26 @@ public class Grid : MonoBehaviour
             {
                 if (grid[i, j] == null)
                 {
-                    Vector2 pos5 = new Vector2(i, j);
                     // A cell is only a candidate if all four offset cells are in bounds and,
                     // below, empty.
-                    if (InsideBorder(new Vector2((int)pos5.x + (int)pos1.x, (int)pos5.y + (int)pos1.y)) && InsideBorder(new Vector2((int)pos5.x + (int)pos2.x, (int)pos5.y + (int)pos2.y)) && InsideBorder(new Vector2((int)pos5.x + (int)pos3.x, (int)pos5.y + (int)pos3.y)) && InsideBorder(new Vector2((int)pos5.x + (int)pos4.x, (int)pos5.y + (int)pos4.y)))
+                    if (InsideBorder(new Vector2(i + (int)pos1.x, j + (int)pos1.y)) && InsideBorder(new Vector2(i + (int)pos2.x, j + (int)pos2.y)) && InsideBorder(new Vector2(i + (int)pos3.x, j + (int)pos3.y)) && InsideBorder(new Vector2(i + (int)pos4.x, j + (int)pos4.y)))
                     {
-                        if (grid[(int)pos5.x + (int)pos1.x, (int)pos5.y + (int)pos1.y] == null && grid[(int)pos5.x + (int)pos2.x, (int)pos5.y + (int)pos2.y] == null && grid[(int)pos5.x + (int)pos3.x, (int)pos5.y + (int)pos3.y] == null && grid[(int)pos5.x + (int)pos4.x, (int)pos5.y + (int)pos4.y] == null)
+                        if (grid[i + (int)pos1.x, j + (int)pos1.y] == null && grid[i + (int)pos2.x, j + (int)pos2.y] == null && grid[i + (int)pos3.x, j + (int)pos3.y] == null && grid[i + (int)pos4.x, j + (int)pos4.y] == null)
                         {
-                            gameOverBool = true;
+                            fits = true;
                             return;
                         }
 
                     }
                 }
-                gameOverBool2 = true;
+                cellTried = true;
 
             }
         }
         
-        if (!gameOverBool)
+        if (!fits)
         {
-            if (gameOverBool2)
+            if (cellTried)
             {
                 // Each orientation with no fit adds one; Group calls this four times per shape, so
                 // four misses end the game.
