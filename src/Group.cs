@@ -36,7 +36,7 @@ public class Group : MonoBehaviour
         foreach(SpriteRenderer r in childRenderers)
         {
             // Placed pieces are shown faded until they are committed.
-            r.color = new Vector4(0.7f, 0.7f, 0.7f, 0.65f);
+            r.color = new Color(0.7f, 0.7f, 0.7f, 0.65f);
         }
         
         foreach (Transform i in transform)
@@ -272,7 +272,7 @@ public class Group : MonoBehaviour
             spawner.SpawnNext();
             foreach(SpriteRenderer r in childRenderers)
             {
-                r.color = new Vector4(1f, 1f, 1f, 1f);
+                r.color = Color.white;
             }
             Destroy(gameObject.GetComponent<Group>());
         }
@@ -390,7 +390,7 @@ public class Group : MonoBehaviour
             spawner.SpawnNext();
             foreach(SpriteRenderer r in childRenderers)
             {
-                r.color = new Vector4(1f, 1f, 1f, 1f);
+                r.color = Color.white;
             }
             Destroy(gameObject.GetComponent<Group>());
         }

@@ -484,19 +484,6 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
     }
 
-    public struct Vector4
-    {
-        public float x, y, z, w;
-
-        public Vector4(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
-    }
-
     public struct Quaternion
     {
         public static Quaternion identity => new Quaternion();
@@ -509,6 +496,7 @@ namespace UnityEngine
         public static readonly Color yellow = new Color(1f, 1f, 0f, 1f);
         public static readonly Color green = new Color(0f, 1f, 0f, 1f);
         public static readonly Color cyan = new Color(0f, 1f, 1f, 1f);
+        public static readonly Color white = new Color(1f, 1f, 1f, 1f);
         public float r, g, b, a;
 
         public Color(float r, float g, float b, float a)
@@ -518,8 +506,6 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
     }
 
     /// <summary>
@@ -535,7 +521,7 @@ namespace UnityEngine
     public class SpriteRenderer : Component
     {
         public Sprite sprite;
-        public Color color = new Color(1f, 1f, 1f, 1f);
+        public Color color = Color.white;
         public int sortingOrder;
     }
 
